@@ -17,16 +17,19 @@ public class MainTests : IDisposable
     private readonly TextWriter oldOut = Console.Out;
     private readonly StringWriter output = new StringWriter();
     private string[] tracks;
+    private string game;
 
     public void Dispose()
     {
         Environment.CurrentDirectory = oldDirectory;
         Console.SetOut(oldOut);
+        if (game != null)
+            Directory.Delete(game, true);
     }
 
     private Main Start(string ini = null, int count = 3)
     {
-        string game = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        game = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         string music = Path.Combine(game, "scripts", "Self Radio Music");
         Directory.CreateDirectory(music);
         foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data")).Take(count))
