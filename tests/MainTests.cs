@@ -193,7 +193,7 @@ public class MainTests : IDisposable
 
         TickFor(main, 1500);
 
-        Assert.Equal(1, Subtitles("Now Playing: " + tracks[0]) + Subtitles("Now Playing: " + tracks[1]) + Subtitles("Now Playing: " + tracks[2]));
+        Assert.Equal(1, tracks.Sum(track => Subtitles("Now Playing: " + track)));
         Assert.DoesNotContain("[NeedDrop]", Tick(main));
     }
 
