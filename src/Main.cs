@@ -83,7 +83,8 @@ namespace SelfRadio
 
             // Search the directory for all the .mp3 files
             directoryInfo = new DirectoryInfo(userMusicDirectory);
-            for (int i = 0; i < directoryInfo.GetFiles("*.mp3").Length; i++)
+            // A missing folder lists nothing, so the menu key reports that no files were found.
+            for (int i = 0; directoryInfo.Exists && i < directoryInfo.GetFiles("*.mp3").Length; i++)
             {
                 userMusic.Add(Path.GetFileNameWithoutExtension(directoryInfo.GetFiles("*.mp3")[i].FullName));
             }
@@ -98,8 +99,11 @@ namespace SelfRadio
             // If you don't know what happens here, what are you doing?
             MainMenu.OnItemSelect += (sender, item, index) =>
             {
-                // Stops the player.
+                // Stops the player and releases the previous track's device and file.
                 player.Stop();
+                player.Dispose();
+                if (mp3Reader != null)
+                    mp3Reader.Dispose();
 
                 // Initialize file variables and loading the selected file
                 mp3Reader = new Mp3FileReader(directoryInfo.GetFiles("*.mp3")[index].FullName);
@@ -220,6 +224,8 @@ namespace SelfRadio
                     currentFileIndex = 0;
                 }
                 player.Stop();
+                player.Dispose();
+                mp3Reader.Dispose();
 
                 // Same as "MainMenu.OnItemSelect" as well as the same thing to initialize the song.
                 mp3Reader = new Mp3FileReader(directoryInfo.GetFiles("*.mp3")[currentFileIndex].FullName);

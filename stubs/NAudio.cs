@@ -38,6 +38,7 @@ namespace NAudio.Wave
     {
         private IWaveProvider provider;
         private volatile PlaybackState state = PlaybackState.Stopped;
+        private Thread thread;
 
         public PlaybackState PlaybackState { get { return state; } }
 
@@ -48,7 +49,7 @@ namespace NAudio.Wave
             bool wasStopped = state == PlaybackState.Stopped;
             state = PlaybackState.Playing;
             if (wasStopped)
-                new Thread(PlaybackThread) { IsBackground = true }.Start();
+                (thread = new Thread(PlaybackThread) { IsBackground = true }).Start();
         }
 
         public void Pause()
@@ -58,6 +59,14 @@ namespace NAudio.Wave
         }
 
         public void Stop() { state = PlaybackState.Stopped; }
+
+        // Releases the device: stops and waits for the last read, so the provider can be disposed.
+        public void Dispose()
+        {
+            Stop();
+            if (thread != null)
+                thread.Join();
+        }
 
         private void PlaybackThread()
         {

@@ -18,6 +18,7 @@ public class MainTests : IDisposable
     private readonly StringWriter output = new StringWriter();
     private string[] tracks;
     private string game;
+    private string music;
 
     public void Dispose()
     {
@@ -27,10 +28,10 @@ public class MainTests : IDisposable
             Directory.Delete(game, true);
     }
 
-    private Main Start(string ini = null, int count = 3)
+    private Main Start(string ini = null, int count = 3, string folder = "Self Radio Music")
     {
         game = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        string music = Path.Combine(game, "scripts", "Self Radio Music");
+        music = Path.Combine(game, "scripts", folder);
         Directory.CreateDirectory(music);
         foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data")).Take(count))
             File.Copy(file, Path.Combine(music, Path.GetFileName(file)));
@@ -64,6 +65,12 @@ public class MainTests : IDisposable
             main.DoTick();
             Thread.Sleep(30);
         }
+    }
+
+    // Opening a file with no sharing fails while Main still holds it.
+    private void AssertReleased(string track)
+    {
+        File.Open(Path.Combine(music, track + ".mp3"), FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
     }
 
     private int Subtitles(string text)
@@ -103,10 +110,12 @@ public class MainTests : IDisposable
         Assert.Contains("SELF RADIO", Open(main, opens));
     }
 
-    [Fact]
-    public void StartAndOpen_WithoutMp3FilesSaysSoAndShowsNoMenu()
+    [Theory]
+    [InlineData("Self Radio Music")]
+    [InlineData("Other Music")]
+    public void StartAndOpen_WithoutMp3FilesOrTheirFolderSaysSoAndShowsNoMenu(string folder)
     {
-        var main = Start(count: 0);
+        var main = Start(count: 0, folder: folder);
 
         Assert.DoesNotContain("SELF RADIO", Open(main));
         Assert.Equal(1, Subtitles("No MP3 files were found!"));
@@ -124,6 +133,10 @@ public class MainTests : IDisposable
         Assert.Equal(1, Subtitles("Now Playing: " + tracks[1]));
         Assert.Contains("> " + tracks[1] + " [NeedDrop]", frame);
         Assert.Single(UI.Frame, line => line.EndsWith("[NeedDrop]"));
+
+        Tick(main, GTA.Control.FrontendUp);
+        Tick(main, GTA.Control.FrontendAccept);
+        AssertReleased(tracks[1]);
     }
 
     [Fact]
@@ -182,6 +195,7 @@ public class MainTests : IDisposable
         Assert.Equal(1, Subtitles("Now Playing: " + tracks[0]));
         Assert.Contains("> " + tracks[0] + " [NeedDrop]", Tick(main));
         Assert.Single(UI.Frame, line => line.EndsWith("[NeedDrop]"));
+        AssertReleased(tracks[2]);
     }
 
     [Fact]
