@@ -25,7 +25,7 @@ namespace SelfRadio
         /// Holds track names without extension, in the same order as the GetFiles("*.mp3") listing,
         /// so menu index i is file i.
         /// </summary>
-        private List<dynamic> userMusic = new List<dynamic>();
+        private List<string> userMusic = new List<string>();
 
         private ScriptSettings IniFile;
 
