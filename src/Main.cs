@@ -70,16 +70,13 @@ namespace SelfRadio
             MainMenu.SetBannerType(new UIResRectangle(new Point(0, 0), new Size(0, 0), Color.FromArgb(0, 0, 0, 0)));
 
             // Build menu buttons, these "InstructionalButton" stuff are like the "DRAW_INSTRUCTIONAL_BUTTON" natives in R* scripting
-            InstructionalButton InstructionalButton3 = new InstructionalButton(GTA.Control.Jump, "Play/Pause");
-            MainMenu.AddInstructionalButton(InstructionalButton3);
+            MainMenu.AddInstructionalButton(new InstructionalButton(GTA.Control.Jump, "Play/Pause"));
 
             // Cover raises the volume in OnTick.
-            InstructionalButton InstructionalButton5 = new InstructionalButton(GTA.Control.Cover, "");
-            MainMenu.AddInstructionalButton(InstructionalButton5);
+            MainMenu.AddInstructionalButton(new InstructionalButton(GTA.Control.Cover, ""));
 
             // SelectWeapon lowers the volume in OnTick.
-            InstructionalButton InstructionalButton6 = new InstructionalButton(GTA.Control.SelectWeapon, "Volume");
-            MainMenu.AddInstructionalButton(InstructionalButton6);
+            MainMenu.AddInstructionalButton(new InstructionalButton(GTA.Control.SelectWeapon, "Volume"));
 
             // Search the directory for all the .mp3 files
             directoryInfo = new DirectoryInfo(userMusicDirectory);
@@ -92,8 +89,7 @@ namespace SelfRadio
             // Pretty straightforward to explain. Buttons exist as file names in one directory.
             for (int i = 0; i < userMusic.Count; i++)
             {
-                UIMenuItem songs = new UIMenuItem(userMusic[i]);
-                MainMenu.AddItem(songs);
+                MainMenu.AddItem(new UIMenuItem(userMusic[i]));
             }
 
             // If you don't know what happens here, what are you doing?
