@@ -204,7 +204,7 @@ namespace SelfRadio
                 {
                     // Volume is already 0 to 1, so it maps straight to the bar. 0.6 fills 90 of
                     // 150 px.
-                    VolumeBar.Percentage = waveChannel.Volume / 1f;
+                    VolumeBar.Percentage = waveChannel.Volume;
                 }
             }
 
